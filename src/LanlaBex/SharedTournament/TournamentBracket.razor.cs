@@ -1,7 +1,4 @@
-using CookieHelper;
-using HelperModals;
 using Majorsoft.Blazor.Components.Modal;
-using MatchModals;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,0 +1,55 @@
+using System.Security.Claims;
+using Client.Components;
+using InterfaceService.Services;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Radzen;
+
+var builder = WebApplication.CreateBuilder(args);
+// Serves the libraries' static files (Radzen, the framework) from a build in any environment.
+builder.WebHost.UseStaticWebAssets();
+
+builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+builder.Services.AddRadzenComponents();
+builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
+    .AddCookie(options => options.LoginPath = "/signin");
+builder.Services.AddAuthorization();
+builder.Services.AddCascadingAuthenticationState();
+builder.Services.AddSingleton(TournamentStore.Load(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")));
+builder.Services.AddScoped<ITournamentService, TournamentService>();
+builder.Services.AddScoped<IImageService, ImageService>();
+
+var app = builder.Build();
+
+app.MapStaticAssets();
+app.UseAuthentication();
+app.UseAuthorization();
+app.UseAntiforgery();
+
+// Sign-in stand-in: signs in as a seed user with a cookie carrying their id, name and roles.
+app.MapGet("/account/signin/{id}", async (HttpContext http, TournamentStore store, string id, string returnUrl) =>
+{
+    var user = store.Users.Find(u => u.Id == id);
+    if (user == null)
+    {
+        return Results.NotFound();
+    }
+    var claims = new List<Claim> { new(ClaimTypes.NameIdentifier, user.Id), new(ClaimTypes.Name, user.UserName) };
+    claims.AddRange(user.Roles.Select(role => new Claim(ClaimTypes.Role, role)));
+    await http.SignInAsync(new ClaimsPrincipal(new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme)));
+    return Results.LocalRedirect(string.IsNullOrEmpty(returnUrl) ? "/" : returnUrl);
+});
+app.MapGet("/signout", async (HttpContext http) =>
+{
+    await http.SignOutAsync();
+    return Results.LocalRedirect("/signin");
+});
+
+app.MapRazorComponents<App>().AddInteractiveServerRenderMode()
+    .AddAdditionalAssemblies(Routes.ScreenAssemblies);
+
+app.Run();
+
+public partial class Program
+{
+}

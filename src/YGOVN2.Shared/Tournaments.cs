@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace YGOVN2.Shared
+{
+    public class Tournaments
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public int TournamentDuelTypeId { get; set; }
+        public int TournamentsTypeId { get; set; }
+        public string CreatedBy { get; set; }
+        public bool IsFinished { get; set; }
+        public bool NotSubmitDeck { get; set; }
+        public bool IsRegister { get; set; }
+        public bool CanSubmitDeckFromQrCode { get; set; }
+        // The top N that users may vote for.
+        public List<int> Votes { get; set; } = new List<int>();
+        public List<TournamentBracketGrid> TournamentBracketGrids { get; set; } = new List<TournamentBracketGrid>();
+        [JsonIgnore]
+        public List<Duelist> Duelist { get; set; }
+        [JsonIgnore]
+        public List<Competitor> Competitor { get; set; }
+        [JsonIgnore]
+        public CustomUser CustomUser { get; set; }
+        [JsonIgnore]
+        public TournamentsType TournamentsType { get; set; }
+    }
+
+    public class TournamentsType
+    {
+        public int Id { get; set; }
+        public int MaxTeam { get; set; }
+        public int UserPerTeam { get; set; }
+    }
+}
