@@ -37,7 +37,7 @@ app.MapGet("/account/signin/{id}", async (HttpContext http, TournamentStore stor
     var claims = new List<Claim> { new(ClaimTypes.NameIdentifier, user.Id), new(ClaimTypes.Name, user.UserName) };
     claims.AddRange(user.Roles.Select(role => new Claim(ClaimTypes.Role, role)));
     await http.SignInAsync(new ClaimsPrincipal(new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme)));
-    return Results.LocalRedirect(string.IsNullOrEmpty(returnUrl) ? "/" : returnUrl);
+    return Results.LocalRedirect(string.IsNullOrEmpty(returnUrl) ? "/signin" : returnUrl);
 });
 app.MapGet("/signout", async (HttpContext http) =>
 {
