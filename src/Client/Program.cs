@@ -18,6 +18,7 @@ builder.Services.AddCascadingAuthenticationState();
 builder.Services.AddSingleton(TournamentStore.Load(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")));
 builder.Services.AddScoped<ITournamentService, TournamentService>();
 builder.Services.AddScoped<IImageService, ImageService>();
+builder.Services.AddScoped<Microsoft.AspNetCore.Components.Server.Circuits.CircuitHandler, CustomAuthenticationStateProvider>();
 
 var app = builder.Build();
 

@@ -25,6 +25,8 @@ namespace YGOVN2.Shared
         public CustomUser CustomUser { get; set; }
         [JsonIgnore]
         public TournamentsType TournamentsType { get; set; }
+        [JsonIgnore]
+        public List<TournamentCompetitor> CompetitorsList { get; set; } = new List<TournamentCompetitor>();
     }
 
     public class TournamentsType
@@ -32,5 +34,12 @@ namespace YGOVN2.Shared
         public int Id { get; set; }
         public int MaxTeam { get; set; }
         public int UserPerTeam { get; set; }
+    }
+
+    // A user taking part in a tournament: Id is the user's id.
+    public class TournamentCompetitor
+    {
+        public string Id { get; set; }
+        public CustomUser CustomUser { get; set; }
     }
 }

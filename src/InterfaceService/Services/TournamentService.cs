@@ -294,5 +294,53 @@ namespace InterfaceService.Services
             _store.Duelists.RemoveAll(d => ids.Contains(d.CompetitorId));
             _store.Votes.RemoveAll(v => ids.Contains(v.CompetitorId));
         }
+
+        public Task<List<CustomUser>> GetUsers()
+        {
+            lock (_store)
+            {
+                return Task.FromResult(_store.Users.Select(TournamentStore.Copy).ToList());
+            }
+        }
+
+        // Registers the users as one team, in their order: the first leads it.
+        public Task RegisterTeam(int tournamentId, List<string> customUserIds)
+        {
+            lock (_store)
+            {
+                var team = new Competitor
+                {
+                    Id = _store.Competitors.Select(c => c.Id).DefaultIfEmpty(0).Max() + 1,
+                    TournamentId = tournamentId,
+                    CompetitorStatusID = 1,
+                    DefaultOpponent = customUserIds[0],
+                    DateCreated = DateTime.Now,
+                };
+                _store.Competitors.Add(team);
+                var nextDuelistId = _store.Duelists.Select(d => d.Id).DefaultIfEmpty(0).Max() + 1;
+                for (var i = 0; i < customUserIds.Count; i++)
+                {
+                    _store.Duelists.Add(new Duelist { Id = nextDuelistId + i, TournamentId = tournamentId, CompetitorId = team.Id, CustomUserId = customUserIds[i], MatchID = i + 1 });
+                }
+            }
+            return Task.CompletedTask;
+        }
+
+        // The teams of the last round, ranked by their duelists' wins so far, meet across the halves: the first of the
+        // upper half the first of the lower half, and so on.
+        public Task Up1RankSwissRoundRobinCross(Tournaments tournament)
+        {
+            lock (_store)
+            {
+                var round = LastRound(tournament.Id);
+                var wins = _store.Competitors.Where(c => c.TournamentId == tournament.Id)
+                    .Join(_store.Duelists, c => c.Id, d => d.CompetitorId, (c, d) => (Team: c.DefaultOpponent ?? string.Empty, d.NumberOfWinMatch))
+                    .GroupBy(x => x.Team).ToDictionary(g => g.Key, g => g.Sum(x => x.NumberOfWinMatch));
+                var ranked = RoundTeams(tournament.Id, round).OrderByDescending(c => wins.GetValueOrDefault(c.DefaultOpponent ?? string.Empty)).ToList();
+                var half = (ranked.Count + 1) / 2;
+                PlaceInRound(ranked.Take(half).SelectMany((team, i) => ranked.Skip(half + i).Take(1).Prepend(team)).ToList(), round + 1);
+            }
+            return Task.CompletedTask;
+        }
     }
 }

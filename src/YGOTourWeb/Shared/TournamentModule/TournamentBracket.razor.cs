@@ -7,19 +7,16 @@ using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Radzen.Blazor;
 using ShareLoading;
-using ZENRETIA2.Shared;
-using ZENRETIA2.Shared.Extension;
+using YGOVN2.Shared;
+using YGOVN2.Shared.Extension;
 
 namespace SharedTournament
 {
     public partial class TournamentBracket : ComponentBase
     {
-        public bool IsLoadingModal = false;
-        public string QrCodeText;
 
         #region EditRegisterModal
 
-        private ModalDialog _dialogEditTeam0;
 
         private RenderFragment bodyModalEditTeam() => builder =>
         {
@@ -107,7 +104,6 @@ namespace SharedTournament
 
         #region Vote Modal
 
-        private ModalDialog _dialogVoteModal;
 
         private RenderFragment bodyVoteModal() => builder =>
         {
@@ -304,7 +300,6 @@ namespace SharedTournament
 
         #endregion
 
-        private ModalDialog _dialogQrCode;
 
         #region Helper Modal
 

@@ -1,0 +1,160 @@
+using InterfaceService.Services;
+using Majorsoft.Blazor.Components.Modal;
+using YGOVN2.Shared;
+
+namespace SharedTournament
+{
+    // The members the markup and the parts call that no part declares.
+    public partial class TournamentBracket
+    {
+        private ModalDialog ModalKeep;
+        private ModalDialog ModalRandom;
+        private ModalDialog ModalRandomRom0;
+        private ModalDialog Rom0Duelist;
+        private ModalDialog MyModal;
+        private ModalDialog ModalRemoveUser;
+        private ModalDialog ModalFreeRemoveUser;
+
+        private AutoComplete autoCompleteRef;
+        public RegisterTournamentModel inviteData = new RegisterTournamentModel();
+        public List<CustomUser> Users = new List<CustomUser>();
+        public List<string> valueUserIds = new List<string>();
+
+        public bool IsRandoming;
+        public bool IsCompletedRandom;
+        public bool IsManyAlgorithm;
+        // The round the next one is paired from: the last one.
+        public int RoundId;
+        // The duelists the bye and the first turn are drawn from.
+        public List<Duelist> Duelists = new List<Duelist>();
+
+        public Duelist selectedPlayer;
+        public Duelist competitorType;
+        // The registered duelist the bye is given to.
+        public Duelist SelectedDuelist0;
+
+        public bool IsLoadingVote;
+
+        public int GetIntValue(TournamentDuelType type) => type.GetIntValue();
+
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                Users = await _tournamentService.GetUsers();
+                StateHasChanged();
+            }
+        }
+
+        // Picking players opens the dialog that adds them to the tournament.
+        public async Task ChangeValue(List<string> userIds)
+        {
+            valueUserIds = userIds;
+            await ModalKeep.Open();
+        }
+
+        // The picked players join the tournament in teams of the tournament type's size, in the order picked.
+        public async Task AddListUserToTeam()
+        {
+            foreach (var team in valueUserIds.Chunk(Math.Max(1, TournamentType.UserPerTeam)))
+            {
+                await _tournamentService.RegisterTeam(currentItem.Id, team.ToList());
+            }
+            valueUserIds = new List<string>();
+            await ModalKeep.Close();
+            await GetData();
+        }
+
+        public async Task RegenForm()
+        {
+            IsCompletedRandom = false;
+            await ModalRandomRom0.Open();
+        }
+
+        public async Task AutoGenerateBracket(bool isManyAlgorithm)
+        {
+            IsManyAlgorithm = isManyAlgorithm;
+            IsCompletedRandom = false;
+            RoundId = ListRound.DefaultIfEmpty(0).Max();
+            await ModalRandom.Open();
+        }
+
+        public Task AutoGenenateFromRank() => AutoGenenateFromRank(RoundId);
+
+        // The round after roundId (the last; the registered teams make the first), the teams ranked by their points.
+        public Task AutoGenenateFromRank(int roundId) => Generate(Up1Rank);
+
+        // The next round, the teams ranked by their duelists' wins, crossed between the halves.
+        public Task AutoGenenateFromDuelistPerWin(int roundId) => Generate(async () =>
+        {
+            await _tournamentService.Up1RankSwissRoundRobinCross(currentItem);
+            await GetData();
+        });
+
+        // The first round drawn at random, then who gets the bye and who starts.
+        public async Task AutoGenenateRandomFromRank()
+        {
+            await Generate(Up1RankSwissRoundRobinRandom);
+            Duelists = DuelList.Where(d => TeamList.Exists(c => c.Id == d.CompetitorId && c.CompetitorStatusID == 1)).ToList();
+            currentItem.CompetitorsList = Duelists.Select(d => new TournamentCompetitor { Id = d.CustomUserId, CustomUser = d.CustomUser }).ToList();
+            await ModalRandomRom0.Close();
+            await Rom0Duelist.Open();
+        }
+
+        private async Task Generate(Func<Task> pair)
+        {
+            IsRandoming = true;
+            await pair();
+            IsRandoming = false;
+            IsCompletedRandom = true;
+        }
+
+        // Marks the team the winner of its match and counts the win for the duelist.
+        public async Task SetWinner(Competitor team, int round, Duelist duelist)
+        {
+            await IncreaseDuelistPoint(duelist);
+            CurrentSelectedTeam = team;
+            CurrentSelectedTeam.IsWin = true;
+            await EditCurrentSelectTeam();
+        }
+
+        public async Task RemoveUser0(Duelist duelist)
+        {
+            SelectedDuelist0 = duelist;
+            await ModalFreeRemoveUser.Open();
+        }
+
+        // The bye: the duelist leaves the team.
+        public async Task RemoveUserWin()
+        {
+            await RemoveRegisterDuelist(SelectedDuelist0);
+            await ModalFreeRemoveUser.Close();
+        }
+
+        // The signed-in user withdraws from the tournament.
+        public async Task RemoveUser()
+        {
+            var duelist = DuelList.Find(d => d.CustomUserId == User.Id && TeamList.Exists(c => c.Id == d.CompetitorId && c.Rank == 0));
+            if (duelist != null)
+            {
+                await RemoveRegisterDuelist(duelist);
+            }
+            await ModalRemoveUser.Close();
+        }
+
+        public async Task VoteButton(Competitor team, int topVote)
+        {
+            IsLoadingVote = true;
+            if (team.Votes.Any(vote => vote.CustomUserId == User?.Id && vote.TopId == topVote))
+            {
+                await CancelVote(topVote, team.Id);
+            }
+            else
+            {
+                await RegisterVote(topVote, team.Id);
+            }
+            await GetData();
+            IsLoadingVote = false;
+        }
+    }
+}
