@@ -106,6 +106,7 @@ namespace YGOVN2.Tests
         public void AdminMarksAWinnerAndTheStandingsFollow()
         {
             var page = Open("admin", 11);
+            Assert.DoesNotContain("+-1", page.Markup);
 
             Click(page, "Đánh dấu thắng", 1);
 
@@ -137,7 +138,7 @@ namespace YGOVN2.Tests
 
             Click(page, "Tăng thêm 1 vòng");
             page.WaitForAssertion(() => Assert.Equal("3,5,6,4", Leaders(11, 2)));
-            page.WaitForAssertion(() => Assert.Contains("Vòng 2", page.Markup));
+            page.WaitForAssertion(() => Assert.True(page.Markup.IndexOf("Vòng 2") < page.Markup.IndexOf("Vòng 1")));
 
             Click(page, "Xoá vòng");
             page.WaitForAssertion(() => Assert.Empty(Round(11, 2)));
