@@ -18,6 +18,9 @@ builder.Services.AddCascadingAuthenticationState();
 builder.Services.AddSingleton(TournamentStore.Load(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")));
 builder.Services.AddScoped<ITournamentService, TournamentService>();
 builder.Services.AddScoped<IImageService, ImageService>();
+// The users who manage tournaments (the designer's admin tools).
+builder.Services.AddAuthorizationBuilder().AddPolicy(YGOVN2.Shared.SD.Policy_AdminManagement,
+    policy => policy.RequireRole("Administrator", "Moderator", "Tournament-Admin", "Tournament-Mod", "admin"));
 
 var app = builder.Build();
 

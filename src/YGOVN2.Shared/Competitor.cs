@@ -25,5 +25,11 @@ namespace YGOVN2.Shared
         public Tournaments Tournaments { get; set; }
         [JsonIgnore]
         public IEnumerable<Vote> Votes { get; set; } = new List<Vote>();
+        // Another name of Duelist (the designer's).
+        [JsonIgnore]
+        public IEnumerable<Duelist> DuelList { get => Duelist; set => Duelist = value; }
+        // The team's members; null while the team's duelists are not loaded (a placeholder in a bracket).
+        [JsonIgnore]
+        public List<CompetitorMember> TeamList => Duelist?.Select(d => new CompetitorMember { Player = d }).ToList();
     }
 }

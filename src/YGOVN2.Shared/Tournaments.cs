@@ -25,6 +25,12 @@ namespace YGOVN2.Shared
         public CustomUser CustomUser { get; set; }
         [JsonIgnore]
         public TournamentsType TournamentsType { get; set; }
+        public bool IsAllowVote { get; set; }
+        // The designed areas (blocks) of the bracket.
+        public List<BracketArea> BracketAreas { get; set; } = new List<BracketArea>();
+        // Another name of Duelist (the designer's).
+        [JsonIgnore]
+        public List<Duelist> DuelList { get => Duelist; set => Duelist = value; }
     }
 
     public class TournamentsType
@@ -32,5 +38,10 @@ namespace YGOVN2.Shared
         public int Id { get; set; }
         public int MaxTeam { get; set; }
         public int UserPerTeam { get; set; }
+        public bool IsLockEdit { get; set; }
+        public StateTournament State { get; set; }
+        // The registered teams.
+        public int ActiveCompetitor { get; set; }
+        public int? RoundPerBlock { get; set; }
     }
 }

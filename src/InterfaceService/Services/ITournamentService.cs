@@ -22,5 +22,16 @@ namespace InterfaceService.Services
         Task Up1RankEliminationRandom(Tournaments tournament);
         Task<List<VoteView>> GetVote(VoteViewRequest request);
         Task RegisterVote(VoteRequest request);
+
+        // Takes the next team waiting to join the bracket (placeholders are never taken); null when none is left.
+        static CompetitorEntryForm TakeTeamJoin(List<CompetitorEntryForm> entries)
+        {
+            var entry = entries.Find(e => e.Competitor != null && !e.IsTaken);
+            if (entry != null)
+            {
+                entry.IsTaken = true;
+            }
+            return entry;
+        }
     }
 }

@@ -6,7 +6,7 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using ZENRETIA2.Shared;
+using YGOVN2.Shared;
 using Majorsoft.Blazor.Components.Modal;
 using Radzen.Blazor;
 using ShareLoading;
@@ -15,11 +15,7 @@ namespace SharedTournament
 {
     public partial class TournamentBracket : ComponentBase
     {
-        private ModalDialog _dialogEdit;
-        private ModalDialog _dialogDelete;
-        private ModalDialog _dialogDeleteTeam0;
         
-        public bool IsLoadingModal;
 
         private void EditTeamDialogContent(RenderTreeBuilder builder)
         {
