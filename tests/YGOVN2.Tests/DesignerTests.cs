@@ -55,6 +55,7 @@ namespace YGOVN2.Tests
         public void AdminPlacesAWaitingTeamInAJoinStageSlot()
         {
             var page = Open(20, "admin");
+            Assert.Equal(new[] { "Code: Yugi Muto", "Code: Seto Kaiba" }, page.FindAll("p.m-0").Select(p => p.TextContent.Trim()).Where(t => t.StartsWith("Code:")).Take(2));
             Assert.Equal(new[] { "Joey Wheeler", "Mai Valentine", "Team 5", "Team 6", "Team 7", "Team 8" },
                 page.FindAll("button.btn-tournament-join").Select(b => b.TextContent.Trim()));
 
