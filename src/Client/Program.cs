@@ -19,6 +19,9 @@ builder.Services.AddSingleton(TournamentStore.Load(Path.Combine(AppContext.BaseD
 builder.Services.AddScoped<ITournamentService, TournamentService>();
 builder.Services.AddScoped<IImageService, ImageService>();
 builder.Services.AddScoped<Microsoft.AspNetCore.Components.Server.Circuits.CircuitHandler, CustomAuthenticationStateProvider>();
+// The users who manage tournaments (the designer's admin tools).
+builder.Services.AddAuthorizationBuilder().AddPolicy(YGOVN2.Shared.SD.Policy_AdminManagement,
+    policy => policy.RequireRole("Administrator", "Moderator", "Tournament-Admin", "Tournament-Mod", "admin"));
 
 var app = builder.Build();
 

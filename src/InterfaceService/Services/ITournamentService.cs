@@ -25,5 +25,16 @@ namespace InterfaceService.Services
         Task<List<CustomUser>> GetUsers();
         Task RegisterTeam(int tournamentId, List<string> customUserIds);
         Task Up1RankSwissRoundRobinCross(Tournaments tournament);
+
+        // Takes the next team waiting to join the bracket (placeholders are never taken); null when none is left.
+        static CompetitorEntryForm TakeTeamJoin(List<CompetitorEntryForm> entries)
+        {
+            var entry = entries.Find(e => e.Competitor != null && !e.IsTaken);
+            if (entry != null)
+            {
+                entry.IsTaken = true;
+            }
+            return entry;
+        }
     }
 }
