@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using Client.Components;
+using Client.Services;
 using InterfaceService.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -18,6 +19,9 @@ builder.Services.AddCascadingAuthenticationState();
 builder.Services.AddSingleton(TournamentStore.Load(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")));
 builder.Services.AddScoped<ITournamentService, TournamentService>();
 builder.Services.AddScoped<IImageService, ImageService>();
+builder.Services.AddScoped<IDromeService, DromeService>();
+builder.Services.AddScoped<ApiService>();
+builder.Services.AddSignalR();
 
 var app = builder.Build();
 
@@ -44,6 +48,8 @@ app.MapGet("/signout", async (HttpContext http) =>
     await http.SignOutAsync();
     return Results.LocalRedirect("/signin");
 });
+
+app.MapHub<DromeHub>("/dromehub");
 
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode()
     .AddAdditionalAssemblies(Routes.ScreenAssemblies);

@@ -25,5 +25,31 @@ namespace YGOVN2.Shared
         public Tournaments Tournaments { get; set; }
         [JsonIgnore]
         public IEnumerable<Vote> Votes { get; set; } = new List<Vote>();
+        // Drome (screen C): the team's duelists in join order, its place in what shows it (0 or 1 in its match,
+        // from 1 among the registered teams) and the round it is in.
+        [JsonIgnore]
+        public int DuelistAmount => Duelist?.Count() ?? 0;
+        [JsonIgnore]
+        public Duelist Duelist1 => Duelist?.ElementAtOrDefault(0);
+        [JsonIgnore]
+        public Duelist Duelist2 => Duelist?.ElementAtOrDefault(1);
+        [JsonIgnore]
+        public Duelist Duelist3 => Duelist?.ElementAtOrDefault(2);
+        [JsonIgnore]
+        public Duelist Duelist4 => Duelist?.ElementAtOrDefault(3);
+        [JsonIgnore]
+        public int DisplayOrder { get; set; }
+        [JsonIgnore]
+        public Rank Parent { get; set; }
+
+        // The other team of its match: consecutive teams of a round meet (none for a team left without an opponent).
+        public Competitor GetTeammate() => Parent?.Competitors.ElementAtOrDefault(Parent.Competitors.IndexOf(this) ^ 1);
+    }
+
+    public static class CompetitorExtensions
+    {
+        // The team's name and duelists; empty for no team (the page prints the team of one that has none).
+        public static string Print(this Competitor competitor) =>
+            competitor == null ? string.Empty : $"{competitor.Name} ({string.Join(", ", competitor.Duelist?.Select(d => d.Name) ?? [])})";
     }
 }

@@ -25,6 +25,9 @@ namespace YGOVN2.Shared
         public CustomUser CustomUser { get; set; }
         [JsonIgnore]
         public TournamentsType TournamentsType { get; set; }
+        // Drome (screen C): the day it is played, and whether the page plays its rounds by itself.
+        public DateTime Date { get; set; }
+        public bool IsAuto { get; set; }
     }
 
     public class TournamentsType

@@ -5,6 +5,7 @@ namespace Majorsoft.Blazor.Components.Loading
     {
         Button,
         Submit,
-        Reset
+        Reset,
+        AnimatedShow
     }
 }
