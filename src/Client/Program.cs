@@ -49,7 +49,7 @@ app.MapGet("/signout", async (HttpContext http) =>
     return Results.LocalRedirect("/signin");
 });
 
-app.MapHub<DromeHub>("/dromehub");
+app.MapHub<DromeHub>(app.Configuration["Drome:HubUrl"]);
 
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode()
     .AddAdditionalAssemblies(Routes.ScreenAssemblies);

@@ -10,7 +10,7 @@ namespace Client.Services
     // IDromeService over the in-memory store. The drome tournament loaded is the last unfinished one whose day has come
     // (the current one), else the next one (open for registration). Its rounds are placed by TournamentService; a duelist
     // registered without a team (CompetitorId 0) waits until a mod puts it in one.
-    public class DromeService : IDromeService, IAsyncDisposable
+    public class DromeService : IDromeService, IDisposable
     {
         // The tournaments type of the drome: teams of up to four duelists.
         public const int DromeTypeId = 30;
@@ -153,7 +153,11 @@ namespace Client.Services
         // When the connection comes back, the page loads what changed meanwhile.
         public async Task InitBackUpAfterUIUpdate()
         {
-            (await Connect()).Reconnected += _ => Reload();
+            var hub = await Connect();
+            if (hub != null)
+            {
+                hub.Reconnected += _ => Reload();
+            }
         }
 
         public Task InitRefreshTournamentSignalR() => Listen(RefreshTournament);
@@ -163,23 +167,17 @@ namespace Client.Services
         private async Task Listen(string method)
         {
             var hub = await Connect();
-            hub.Remove(method);
-            hub.On(method, Reload);
+            hub?.Remove(method);
+            hub?.On(method, Reload);
         }
 
+        // The hub's address comes from the configuration; without one (as in tests) the page works alone.
         private async Task<HubConnection> Connect()
         {
-            _hub ??= new HubConnectionBuilder().WithUrl(_navigationManager.ToAbsoluteUri("/dromehub")).WithAutomaticReconnect().Build();
-            if (_hub.State == HubConnectionState.Disconnected)
+            if (_hub == null && _configuration["Drome:HubUrl"] is string url)
             {
-                try
-                {
-                    await _hub.StartAsync();
-                }
-                catch (HttpRequestException)
-                {
-                    // No hub to reach (as in tests): the page works alone.
-                }
+                _hub = new HubConnectionBuilder().WithUrl(_navigationManager.ToAbsoluteUri(url)).WithAutomaticReconnect().Build();
+                await _hub.StartAsync();
             }
             return _hub;
         }
@@ -343,12 +341,6 @@ namespace Client.Services
             await Notify(ReRenderPage);
         }
 
-        public async ValueTask DisposeAsync()
-        {
-            if (_hub != null)
-            {
-                await _hub.DisposeAsync();
-            }
-        }
+        public void Dispose() => _hub?.DisposeAsync();
     }
 }
