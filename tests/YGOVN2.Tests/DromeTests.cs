@@ -114,7 +114,8 @@ namespace YGOVN2.Tests
             Click(page, "Thêm Đấu Thủ Vào Đội");
             page.FindAll(".team-duelist-pick").First(b => b.TextContent == "Marik Ishtar").Click();
 
-            Assert.Equal((308, 2, 3), (Duelist(308).CompetitorId, Duelist(308).Ranking, Duelist(308).MatchID));
+            var joined = Store.Duelists.Single(d => d.CompetitorId == 308 && d.Name == "Marik Ishtar");
+            Assert.Equal((2, 3, 0), (joined.Ranking, joined.MatchID, Duelist(308).CompetitorId));
             Assert.Contains("Marik Ishtar", page.Find(".tournament-tree__team").TextContent);
         }
 
@@ -226,6 +227,20 @@ namespace YGOVN2.Tests
             Assert.True(await Service.Register(null, 0, "code"));
 
             Assert.Contains(Service.RegistedDuelists, d => d.CustomUserId == kaiba && d.Name == "Seto Kaiba");
+        }
+
+        [Fact]
+        public async Task ATeamOfOneChangesItsDuelistAndKeepsPlaying()
+        {
+            await Service.InitAllTournamentData();
+            await Service.RemoveDuelistFromTeam(Service.CurrentRankForAdmin.Previous.Competitors[0]);
+            var team = Service.CurrentRankForAdmin.Previous.Competitors[0];
+            Assert.Equal(1, team.DuelistAmount);
+
+            await Service.ChangeTeamDuelist(team, Duelist(309));
+
+            Assert.Equal(new[] { "Duke Devlin" }, Store.Duelists.Where(d => d.CompetitorId == 304).Select(d => d.Name));
+            Assert.Equal(0, Duelist(309).CompetitorId);
         }
 
         [Fact]

@@ -119,12 +119,13 @@ namespace Client.Services
         }
 
         // Automatic play: the registered teams are drawn into the first round; once every match of the last round has a
-        // winner on points, the winners are drawn into the next one, until one team is left.
+        // winner on points, the winners are drawn into the next one, until the final has its winner.
         public async Task RunAutoTournament()
         {
             var round = CurrentRankForAdmin?.Competitors;
-            if (CurrentTournament?.IsAuto != true || (round == null ? TournamentTeamData.Teams.Count == 0
-                : round.Count < 3 && round.Any(c => c.IsWin) || round.Any(c => c.GetTeammate() != null && Points(c) == Points(c.GetTeammate()))))
+            var waits = round == null ? TournamentTeamData.Teams.Count == 0
+                : round.Any(c => c.GetTeammate() != null && Points(c) == Points(c.GetTeammate())) || round.Count < 3 && round.Any(c => c.IsWin);
+            if (CurrentTournament?.IsAuto != true || waits)
             {
                 return;
             }
@@ -201,17 +202,17 @@ namespace Client.Services
             }
         }
 
+        // The signed-in user's place in the tournament being played.
         public CompetitorStatus GetStatus()
         {
-            bool Plays(Rank rank) => rank.Competitors.Any(c => c.Duelist.Any(d => d.CustomUserId == UserId));
             var team = CurrentRankForAdmin?.Competitors.Find(c => c.Duelist.Any(d => d.CustomUserId == UserId));
             if (team != null)
             {
                 return team.GetTeammate() != null && Points(team.GetTeammate()) > Points(team) ? CompetitorStatus.Lost : CompetitorStatus.Placed;
             }
-            for (var rank = CurrentRankForAdmin; rank != null; rank = rank.Previous)
+            for (var rank = CurrentRankForAdmin?.Previous; rank != null; rank = rank.Previous)
             {
-                if (Plays(rank))
+                if (rank.Competitors.Any(c => c.Duelist.Any(d => d.CustomUserId == UserId)))
                 {
                     return CompetitorStatus.Loss;
                 }
@@ -269,36 +270,34 @@ namespace Client.Services
             lock (_store)
             {
                 duelist.Id = _store.Duelists.Select(d => d.Id).DefaultIfEmpty(0).Max() + 1;
-                duelist.Name = _store.Users.Find(u => u.Id == duelist.CustomUserId)?.ShowName;
+                duelist.Name ??= _store.Users.Find(u => u.Id == duelist.CustomUserId)?.ShowName;
                 _store.Duelists.Add(duelist);
             }
         }
 
-        // A waiting duelist joins the team as its last.
+        // A waiting duelist plays in the team as its last: a copy, as a placed team's duelists are; it stays waiting.
         public async Task AddDuelistToTeam(Competitor team, Duelist duelist)
         {
-            (duelist.CompetitorId, duelist.Ranking, duelist.MatchID) = (team.Id, team.Rank, team.Duelist.Max(d => d.MatchID) + 1);
-            await _tournamentService.EditDuelist(duelist);
+            var copy = TournamentStore.Copy(duelist);
+            (copy.CompetitorId, copy.Ranking, copy.MatchID) = (team.Id, team.Rank, team.Duelist.Max(d => d.MatchID) + 1);
+            AddDuelist(copy);
             await Notify(ReRenderPage);
         }
 
-        // The team's last duelist waits without a team, and the waiting one takes its place.
+        // A waiting duelist takes the place of the team's last duelist.
         public async Task ChangeTeamDuelist(Competitor team, Duelist duelist)
         {
-            await LeaveTeam(team.Duelist.Last());
+            var leaving = team.Duelist.Last();
             await AddDuelistToTeam(team, duelist);
+            await RemoveDuelist(leaving);
         }
 
-        public async Task RemoveDuelistFromTeam(Competitor team)
+        public Task RemoveDuelistFromTeam(Competitor team) => RemoveDuelist(team.Duelist.Last());
+
+        private async Task RemoveDuelist(Duelist duelist)
         {
-            await LeaveTeam(team.Duelist.Last());
+            await _tournamentService.RemoveRegisterDuelist(duelist);
             await Notify(ReRenderPage);
-        }
-
-        private Task LeaveTeam(Duelist duelist)
-        {
-            (duelist.CompetitorId, duelist.Ranking) = (0, 0);
-            return _tournamentService.EditDuelist(duelist);
         }
 
         public async Task RemoveRank(Rank rank)
