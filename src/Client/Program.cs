@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using Client.Components;
+using Client.Services;
 using InterfaceService.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -22,6 +23,9 @@ builder.Services.AddScoped<Microsoft.AspNetCore.Components.Server.Circuits.Circu
 // The users who manage tournaments (the designer's admin tools).
 builder.Services.AddAuthorizationBuilder().AddPolicy(YGOVN2.Shared.SD.Policy_AdminManagement,
     policy => policy.RequireRole("Administrator", "Moderator", "Tournament-Admin", "Tournament-Mod", "admin"));
+builder.Services.AddScoped<IDromeService, DromeService>();
+builder.Services.AddScoped<ApiService>();
+builder.Services.AddSignalR();
 
 var app = builder.Build();
 
@@ -48,6 +52,8 @@ app.MapGet("/signout", async (HttpContext http) =>
     await http.SignOutAsync();
     return Results.LocalRedirect("/signin");
 });
+
+app.MapHub<DromeHub>(app.Configuration["Drome:HubUrl"]);
 
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode()
     .AddAdditionalAssemblies(Routes.ScreenAssemblies);
