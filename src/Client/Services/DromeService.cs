@@ -269,7 +269,7 @@ namespace Client.Services
         {
             lock (_store)
             {
-                duelist.Id = _store.Duelists.Select(d => d.Id).DefaultIfEmpty(0).Max() + 1;
+                duelist.Id = _store.NextDuelistId();
                 duelist.Name ??= _store.Users.Find(u => u.Id == duelist.CustomUserId)?.ShowName;
                 _store.Duelists.Add(duelist);
             }

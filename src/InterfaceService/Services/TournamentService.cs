@@ -268,13 +268,13 @@ namespace InterfaceService.Services
         private Competitor PlaceInRound(Competitor team, int round, DateTime order)
         {
             var placed = TournamentStore.Copy(team);
-            placed.Id = _store.Competitors.Max(c => c.Id) + 1;
+            placed.Id = _store.NextCompetitorId();
             placed.Rank = round;
             placed.CompetitorStatusID = PlacedStatus;
             placed.IsWin = placed.IsTie = placed.IsFreeWin = false;
             placed.DateCreated = order;
             _store.Competitors.Add(placed);
-            var nextDuelistId = _store.Duelists.Select(d => d.Id).DefaultIfEmpty(0).Max() + 1;
+            var nextDuelistId = _store.NextDuelistId();
             foreach (var duelist in _store.Duelists.Where(d => d.CompetitorId == team.Id).ToList())
             {
                 var copy = TournamentStore.Copy(duelist);
@@ -310,14 +310,14 @@ namespace InterfaceService.Services
             {
                 var team = new Competitor
                 {
-                    Id = _store.Competitors.Select(c => c.Id).DefaultIfEmpty(0).Max() + 1,
+                    Id = _store.NextCompetitorId(),
                     TournamentId = tournamentId,
                     CompetitorStatusID = 1,
                     DefaultOpponent = customUserIds[0],
                     DateCreated = DateTime.Now,
                 };
                 _store.Competitors.Add(team);
-                var nextDuelistId = _store.Duelists.Select(d => d.Id).DefaultIfEmpty(0).Max() + 1;
+                var nextDuelistId = _store.NextDuelistId();
                 for (var i = 0; i < customUserIds.Count; i++)
                 {
                     _store.Duelists.Add(new Duelist { Id = nextDuelistId + i, TournamentId = tournamentId, CompetitorId = team.Id, CustomUserId = customUserIds[i], MatchID = i + 1 });

@@ -15,6 +15,10 @@ namespace InterfaceService.Services
 
         public static TournamentStore Load(string path) => JsonSerializer.Deserialize<TournamentStore>(File.ReadAllText(path));
 
+        public int NextCompetitorId() => Competitors.Select(c => c.Id).DefaultIfEmpty(0).Max() + 1;
+
+        public int NextDuelistId() => Duelists.Select(d => d.Id).DefaultIfEmpty(0).Max() + 1;
+
         // A detached copy of an item's own data (navigation properties are not copied).
         public static T Copy<T>(T item) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(item));
     }
