@@ -124,6 +124,14 @@ namespace SharedTournament
             await ModalFreeRemoveUser.Open();
         }
 
+        // The challenge: the duelist against the opposing team's duelist at the same place in the match.
+        public async Task OpenChallenge(Duelist duelist, List<Duelist> team, List<Duelist> opponents)
+        {
+            selectedPlayer = duelist;
+            competitorType = opponents.ElementAtOrDefault(team.IndexOf(duelist));
+            await MyModal.Open();
+        }
+
         // The bye: the duelist leaves the team.
         public async Task RemoveUserWin()
         {

@@ -72,6 +72,16 @@ namespace YGOVN2.Tests
         }
 
         [Fact]
+        public void TheJoinStagesSecondSlotIsScoredAgainstTheFirst()
+        {
+            var page = Open(20, "admin");
+
+            Assert.Equal(new[] { "2 - 1", "2 - 1" }, page.FindAll("span.btn-team-player-change-when-admin").Select(s => s.TextContent.Trim()).Take(2));
+            page.FindAll(".report-entry")[1].Click();
+            Assert.Contains("Seto Kaiba - Yugi Muto", page.Markup);
+        }
+
+        [Fact]
         public void AdminMovesAWinnerUpARoundAndTheFinalsWinnerStays()
         {
             var page = Open(21, "admin");

@@ -188,6 +188,33 @@ namespace YGOVN2.Tests
         }
 
         [Fact]
+        public void UserWithdrawsFromTheTournament()
+        {
+            var page = Open("joey", 10);
+            page.WaitForAssertion(() => Assert.Single(page.FindAll("button"), b => b.TextContent.Contains("Rút khỏi thi đấu")));
+
+            Click(page, "Rút khỏi thi đấu");
+            Click(page, "Xác nhận kick bản thân khỏi giải đấu");
+
+            page.WaitForAssertion(() => Assert.DoesNotContain(Store.Duelists, d => d.CustomUserId == Joey && d.TournamentId == 10));
+            page.WaitForAssertion(() => Assert.DoesNotContain("Joey Wheeler", page.Find("div.row[style*='max-height']").TextContent));
+        }
+
+        [Fact]
+        public void ClickingADuelistInARoundOpensTheChallengeAgainstTheOpponent()
+        {
+            var page = Open("joey", 11);
+            IElement Name(string name) => page.FindAll("div.col[blazor\\:onclick]").First(d => d.TextContent.Trim() == name);
+
+            page.WaitForAssertion(() => Name("Yugi Muto").Click());
+            page.WaitForAssertion(() => Assert.Contains("2 vs 1", page.Markup));
+            Assert.True(page.Markup.IndexOf("Yugi Muto", page.Markup.IndexOf("Thách đấu")) < page.Markup.IndexOf("Seto Kaiba", page.Markup.IndexOf("Thách đấu")));
+
+            Name("Seto Kaiba").Click();
+            page.WaitForAssertion(() => Assert.Contains("1 vs 2", page.Markup));
+        }
+
+        [Fact]
         public void AdminShowsTheDeckQrCode()
         {
             var page = Open("admin", 10);
