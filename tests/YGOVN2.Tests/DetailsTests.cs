@@ -182,9 +182,16 @@ namespace YGOVN2.Tests
             page.FindAll("button.btn-outline-success")[0].Click();
             page.WaitForAssertion(() => Assert.Single(Store.Votes, v => v.CustomUserId == Joey && v.TopId == 1 && v.CompetitorId == 100));
             page.WaitForAssertion(() => Assert.Contains("fa-check-square", page.FindAll("button.btn-outline-success")[0].InnerHtml));
+            var secondTab = Open("joey", 10);
+            Click(secondTab, "Dự đoán bài thủ");
 
             page.FindAll("button.btn-outline-success")[0].Click();
             page.WaitForAssertion(() => Assert.Empty(Store.Votes));
+
+            // The second tab still shows the vote: taking it back there leaves it taken back.
+            secondTab.FindAll("button.btn-outline-success")[0].Click();
+            secondTab.WaitForAssertion(() => Assert.DoesNotContain("fa-check-square", secondTab.FindAll("button.btn-outline-success")[0].InnerHtml));
+            Assert.Empty(Store.Votes);
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace InterfaceService.Services
         Task Up1RankEliminationRandom(Tournaments tournament);
         Task<List<VoteView>> GetVote(VoteViewRequest request);
         Task RegisterVote(VoteRequest request);
+        Task CancelVote(VoteRequest request);
         Task<List<CustomUser>> GetUsers();
         Task RegisterTeam(int tournamentId, List<string> customUserIds);
         Task Up1RankSwissRoundRobinCross(Tournaments tournament);

@@ -215,21 +215,30 @@ namespace InterfaceService.Services
             }
         }
 
-        // A vote for a team in a top N; the same vote again takes it back.
+        // A vote for a team in a top N, counted once however often it is registered.
         public Task RegisterVote(VoteRequest request)
         {
             lock (_store)
             {
-                var userId = request.UserId.ToString();
-                var removed = _store.Votes.RemoveAll(v => v.TournamentId == request.TournamentId && v.CustomUserId == userId
-                    && v.TopId == request.TopVote && v.CompetitorId == request.CompetitorId);
-                if (removed == 0)
+                if (!_store.Votes.Exists(v => IsVote(v, request)))
                 {
-                    _store.Votes.Add(new Vote { TournamentId = request.TournamentId, CompetitorId = request.CompetitorId, CustomUserId = userId, TopId = request.TopVote });
+                    _store.Votes.Add(new Vote { TournamentId = request.TournamentId, CompetitorId = request.CompetitorId, CustomUserId = request.UserId.ToString(), TopId = request.TopVote });
                 }
             }
             return Task.CompletedTask;
         }
+
+        public Task CancelVote(VoteRequest request)
+        {
+            lock (_store)
+            {
+                _store.Votes.RemoveAll(v => IsVote(v, request));
+            }
+            return Task.CompletedTask;
+        }
+
+        private static bool IsVote(Vote vote, VoteRequest request) => vote.TournamentId == request.TournamentId && vote.CustomUserId == request.UserId.ToString()
+            && vote.TopId == request.TopVote && vote.CompetitorId == request.CompetitorId;
 
         private Task Replace<T>(List<T> items, T item, Predicate<T> match)
         {

@@ -264,7 +264,7 @@ namespace SharedTournament
         {
             await Task.Delay(0);
             this.StateHasChanged();
-            await _tournamentService.RegisterVote(new VoteRequest
+            await _tournamentService.CancelVote(new VoteRequest
             {
                 CompetitorId = competitorId,
                 TopVote = topVote,
