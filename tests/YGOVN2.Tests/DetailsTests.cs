@@ -195,7 +195,7 @@ namespace YGOVN2.Tests
         }
 
         [Fact]
-        public void UserWithdrawsFromTheTournament()
+        public async Task UserWithdrawsFromTheTournament()
         {
             var page = Open("joey", 10);
             page.WaitForAssertion(() => Assert.Single(page.FindAll("button"), b => b.TextContent.Contains("Rút khỏi thi đấu")));
@@ -205,6 +205,13 @@ namespace YGOVN2.Tests
 
             page.WaitForAssertion(() => Assert.DoesNotContain(Store.Duelists, d => d.CustomUserId == Joey && d.TournamentId == 10));
             page.WaitForAssertion(() => Assert.DoesNotContain("Joey Wheeler", page.Find("div.row[style*='max-height']").TextContent));
+
+            // A leader withdraws once the teams are placed: the team leads with its next duelist in every round.
+            await Services.GetRequiredService<ITournamentService>().RandomFillDuelistToBracket(new RegisterTournamentModel { TournamentId = 10 });
+            page = Open("kaiba", 10);
+            Click(page, "Rút khỏi thi đấu");
+            Click(page, "Xác nhận kick bản thân khỏi giải đấu");
+            page.WaitForAssertion(() => Assert.Equal(2, Store.Competitors.Count(c => c.TournamentId == 10 && c.DefaultOpponent == Store.Users.Find(u => u.UserName == "mai").Id)));
         }
 
         [Fact]

@@ -124,7 +124,9 @@ namespace InterfaceService.Services
                     }
                     else if (team.DefaultOpponent == duelist.CustomUserId)
                     {
-                        team.DefaultOpponent = members[0].CustomUserId;
+                        // The team's copies in the rounds follow the new leader.
+                        _store.Competitors.FindAll(c => c == team || duelist.CustomUserId != null && c.TournamentId == team.TournamentId && c.DefaultOpponent == duelist.CustomUserId)
+                            .ForEach(c => c.DefaultOpponent = members[0].CustomUserId);
                     }
                 }
             }
