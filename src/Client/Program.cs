@@ -4,6 +4,7 @@ using Client.Services;
 using InterfaceService.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Mvc;
 using Radzen;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -34,13 +35,18 @@ app.UseAuthentication();
 app.UseAuthorization();
 app.UseAntiforgery();
 
-// Sign-in stand-in: signs in as a seed user with a cookie carrying their id, name and roles.
-app.MapGet("/account/signin/{id}", async (HttpContext http, TournamentStore store, string id, string returnUrl) =>
+// Sign-in stand-in: signs in as a seed user, with their password of the setting SignIn:Passwords, with a cookie
+// carrying their id, name and roles.
+app.MapPost("/account/signin/{id}", async (HttpContext http, TournamentStore store, string id, string returnUrl, [FromForm] string password) =>
 {
     var user = store.Users.Find(u => u.Id == id);
     if (user == null)
     {
         return Results.NotFound();
+    }
+    if (app.Configuration[$"SignIn:Passwords:{user.UserName}"] is not string expected || password != expected)
+    {
+        return Results.Unauthorized();
     }
     var claims = new List<Claim> { new(ClaimTypes.NameIdentifier, user.Id), new(ClaimTypes.Name, user.UserName) };
     claims.AddRange(user.Roles.Select(role => new Claim(ClaimTypes.Role, role)));
