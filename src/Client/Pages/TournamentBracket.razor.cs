@@ -26,7 +26,7 @@ namespace SharedTournament
                 await dromeService.RunAutoTournament();
 
                 await dromeService.InitAutoReRenderPageSignalR();
-                await dromeService.InitRegisterDuelistWithoutTeamSignR();
+                await dromeService.InitRegisterDuelistWithoutTeamSignalR();
                 await dromeService.InitBackUpAfterUIUpdate();
                 await dromeService.InitRefreshTournamentSignalR();
                 await dromeService.InitAutoUpdateRankVoteSignalR();

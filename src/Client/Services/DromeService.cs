@@ -149,7 +149,7 @@ namespace Client.Services
 
         public Task InitAutoReRenderPageSignalR() => Listen(ReRenderPage);
 
-        public Task InitRegisterDuelistWithoutTeamSignR() => Listen(RegisterDuelistWithoutTeam);
+        public Task InitRegisterDuelistWithoutTeamSignalR() => Listen(RegisterDuelistWithoutTeam);
 
         // When the connection comes back, the page loads what changed meanwhile.
         public async Task InitBackUpAfterUIUpdate()

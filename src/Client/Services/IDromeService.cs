@@ -28,7 +28,7 @@ namespace Client.Services
         Task InitAllTournamentData();
         Task RunAutoTournament();
         Task InitAutoReRenderPageSignalR();
-        Task InitRegisterDuelistWithoutTeamSignR();
+        Task InitRegisterDuelistWithoutTeamSignalR();
         Task InitBackUpAfterUIUpdate();
         Task InitRefreshTournamentSignalR();
         Task InitAutoUpdateRankVoteSignalR();

@@ -5,7 +5,6 @@ namespace Majorsoft.Blazor.Components.Loading
     {
         Button,
         Submit,
-        Reset,
-        AnimatedShow
+        Reset
     }
 }
