@@ -17,12 +17,12 @@ namespace SharedTournament
         {
             if (!currentItem.NotSubmitDeck)
             {
-                AddLoadingButton(__builder2, 17, "btn btn-info m-1", () => OpenCloseDeckSubmition(),
+                AddLoadingButton(__builder2, 17, "btn btn-info m-1", () => OpenCloseDeckSubmission(),
                     "<i class=\"fas fa-inbox\"></i> Đóng nộp Deck");
             }
             else
             {
-                AddLoadingButton(__builder2, 25, "btn btn-info m-1", () => OpenCloseDeckSubmition(),
+                AddLoadingButton(__builder2, 25, "btn btn-info m-1", () => OpenCloseDeckSubmission(),
                     "<i class=\"fas fa-inbox\"></i> Mở nộp Deck");
             }
 

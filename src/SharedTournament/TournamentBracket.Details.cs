@@ -79,20 +79,20 @@ namespace SharedTournament
             await ModalRandom.Open();
         }
 
-        public Task AutoGenenateFromRank() => AutoGenenateFromRank(RoundId);
+        public Task AutoGenerateFromRank() => AutoGenerateFromRank(RoundId);
 
         // The round after roundId (the last; the registered teams make the first), the teams ranked by their points.
-        public Task AutoGenenateFromRank(int roundId) => Generate(Up1Rank);
+        public Task AutoGenerateFromRank(int roundId) => Generate(Up1Rank);
 
         // The next round, the teams ranked by their duelists' wins, crossed between the halves.
-        public Task AutoGenenateFromDuelistPerWin(int roundId) => Generate(async () =>
+        public Task AutoGenerateFromDuelistPerWin(int roundId) => Generate(async () =>
         {
             await _tournamentService.Up1RankSwissRoundRobinCross(currentItem);
             await GetData();
         });
 
         // The first round drawn at random, then who gets the bye and who starts.
-        public async Task AutoGenenateRandomFromRank()
+        public async Task AutoGenerateRandomFromRank()
         {
             await Generate(Up1RankSwissRoundRobinRandom);
             Duelists = DuelList.Where(d => TeamList.Exists(c => c.Id == d.CompetitorId && c.CompetitorStatusID == 1)).ToList();

@@ -226,7 +226,7 @@ namespace YGOVN2.Tests
             Assert.Equal(CompetitorStatus.Loss, Service.GetStatus());
             Assert.True(await Service.Register(null, 0, "code"));
 
-            Assert.Contains(Service.RegistedDuelists, d => d.CustomUserId == kaiba && d.Name == "Seto Kaiba");
+            Assert.Contains(Service.RegisteredDuelists, d => d.CustomUserId == kaiba && d.Name == "Seto Kaiba");
         }
 
         [Fact]

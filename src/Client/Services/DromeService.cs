@@ -41,7 +41,7 @@ namespace Client.Services
         public Rank CurrentRankForAdmin { get; private set; }
         public DromeTeamData TournamentTeamData { get; private set; } = new DromeTeamData(new List<Competitor>());
         public Competitor CompetitorEdit { get; set; }
-        public List<Duelist> RegistedDuelists { get; private set; }
+        public List<Duelist> RegisteredDuelists { get; private set; }
         public List<Duelist> RegisterDuelistsOfCurrentRank { get; private set; } = new List<Duelist>();
         public Action<IDromeService> ValidateStatus { get; set; }
         public event Func<Task> Changed;
@@ -72,8 +72,8 @@ namespace Client.Services
             var teams = competitors.Where(c => c.Rank == 0).ToList();
             teams.ForEach(team => team.DisplayOrder = teams.IndexOf(team) + 1);
             TournamentTeamData = new DromeTeamData(teams);
-            RegistedDuelists = data.Duelist.Where(d => d.CompetitorId == 0).ToList();
-            RegisterDuelistsOfCurrentRank = teams.SelectMany(t => t.Duelist).Concat(RegistedDuelists).ToList();
+            RegisteredDuelists = data.Duelist.Where(d => d.CompetitorId == 0).ToList();
+            RegisterDuelistsOfCurrentRank = teams.SelectMany(t => t.Duelist).Concat(RegisteredDuelists).ToList();
             Rank rank = null;
             foreach (var round in competitors.Where(c => c.Rank > 0).GroupBy(c => c.Rank).OrderBy(g => g.Key))
             {
@@ -223,7 +223,7 @@ namespace Client.Services
         // The user waits without a team until a mod puts them in one.
         public void WaitForOpponent()
         {
-            if (!RegistedDuelists.Exists(d => d.CustomUserId == UserId))
+            if (!RegisteredDuelists.Exists(d => d.CustomUserId == UserId))
             {
                 AddDuelist(new Duelist { TournamentId = _tournament.Id, CustomUserId = UserId });
             }

@@ -10,7 +10,7 @@ namespace Client.Services
         Rank CurrentRankForAdmin { get; }
         DromeTeamData TournamentTeamData { get; }
         Competitor CompetitorEdit { get; set; }
-        List<Duelist> RegistedDuelists { get; }
+        List<Duelist> RegisteredDuelists { get; }
         List<Duelist> RegisterDuelistsOfCurrentRank { get; }
         Action<IDromeService> ValidateStatus { get; set; }
         // The data changed: the page renders again.

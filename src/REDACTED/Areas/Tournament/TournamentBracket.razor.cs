@@ -60,7 +60,7 @@ namespace SharedTournament
         public Competitor CurrentSelectedTeam = new Competitor();
         public Competitor CurrentSelectedTeam0 = new Competitor();
         private double _overlayOpacity = 0.3;
-        private double _modalWitdth = 800d;
+        private double _modalWidth = 800d;
         private bool _modalCloseOnClick = true;
         private bool _modalCloseOnEsc = true;
         private bool _modalFocus = true;
@@ -323,7 +323,7 @@ namespace SharedTournament
                 await GetData();
             }
         }
-        public async Task OpenCloseDeckSubmition()
+        public async Task OpenCloseDeckSubmission()
         {
             IsLoading = true;
             await Task.Delay(1);

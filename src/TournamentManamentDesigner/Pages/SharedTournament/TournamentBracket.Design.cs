@@ -62,7 +62,7 @@ namespace SharedTournament
             }
         }
 
-        public bool CheckAllowGuidlinePermisisonForThisBracket(int round) =>
+        public bool CheckAllowGuidelinePermissionForThisBracket(int round) =>
             User?.Roles.Contains("admin") == true || (User?.Id != null && User.Id == currentItem.CreatedBy);
 
         // The matches of a round; an empty slot is null in the join stage, else a placeholder team of the round before.

@@ -46,7 +46,7 @@ namespace SharedTournament
             {
                 builder.OpenElement(7, "div");
                 builder.AddAttribute(8, "class", "mt-4 mb-4");
-                builder.OpenComponent<Loadding>(9);
+                builder.OpenComponent<Loading>(9);
                 builder.CloseComponent();
                 builder.CloseElement();
             }
