@@ -13,90 +13,90 @@ namespace SharedTournament
     {
         private const string LoadingButtonWaitContent = "<i class=\"fa fa-spinner fa-spin\"></i> Đợi tí xíu...";
 
-        private RenderFragment ManagerTournamentButton(AuthenticationState context) => (__builder2) =>
+        private RenderFragment ManagerTournamentButton(AuthenticationState context) => (builder) =>
         {
             if (!currentItem.NotSubmitDeck)
             {
-                AddLoadingButton(__builder2, 17, "btn btn-info m-1", () => OpenCloseDeckSubmission(),
+                AddLoadingButton(builder, 17, "btn btn-info m-1", () => OpenCloseDeckSubmission(),
                     "<i class=\"fas fa-inbox\"></i> Đóng nộp Deck");
             }
             else
             {
-                AddLoadingButton(__builder2, 25, "btn btn-info m-1", () => OpenCloseDeckSubmission(),
+                AddLoadingButton(builder, 25, "btn btn-info m-1", () => OpenCloseDeckSubmission(),
                     "<i class=\"fas fa-inbox\"></i> Mở nộp Deck");
             }
 
             if (currentItem.IsRegister)
             {
-                AddLoadingButton(__builder2, 33, "btn btn-dark", () => CloseRegisterTournament(),
+                AddLoadingButton(builder, 33, "btn btn-dark", () => CloseRegisterTournament(),
                     "<i class=\"fas fa-lock\"></i> Đóng đăng kí");
             }
             else
             {
-                AddLoadingButton(__builder2, 41, "btn btn-dark", () => OpenRegisterTournament(),
+                AddLoadingButton(builder, 41, "btn btn-dark", () => OpenRegisterTournament(),
                     "<i class=\"fas fa-lock-open\"></i> Mở đăng kí");
             }
 
             if (!TeamList.Exists(c => c.Rank != 0))
             {
-                AddLoadingButton(__builder2, 49, "btn btn-secondary m-1", () => RandomFillDuelistToBracket(),
+                AddLoadingButton(builder, 49, "btn btn-secondary m-1", () => RandomFillDuelistToBracket(),
                     "<i class=\"fas fa-random\"></i> Random Fill Duelist Into Bracket");
             }
             else
             {
-                AddLoadingButton(__builder2, 57, "btn btn-secondary m-1", () => RemoveAllDuelistFromBracket(),
+                AddLoadingButton(builder, 57, "btn btn-secondary m-1", () => RemoveAllDuelistFromBracket(),
                     "<i class=\"fas fa-trash-alt\"></i> Remove all Duelist Out Of Bracket");
             }
 
             if (currentItem.TournamentDuelTypeId == EnumExtensions.GetIntValue(TournamentDuelType.SwissRoundRobinFirstRandom) ||
                             currentItem.TournamentDuelTypeId == EnumExtensions.GetIntValue(TournamentDuelType.SwissRoundRobinWinHigherFirst))
             {
-                AddLoadingButton(__builder2, 65, "btn btn-secondary m-1", () => Up1Rank(),
+                AddLoadingButton(builder, 65, "btn btn-secondary m-1", () => Up1Rank(),
                     "<i class=\"fas fa-arrow-up\"></i> Tăng thêm 1 vòng");
 
-                __builder2.AddMarkupContent(73, "\n");
+                builder.AddMarkupContent(73, "\n");
 
-                AddLoadingButton(__builder2, 74, "btn btn-secondary m-1", () => Up1RankSwissRoundRobinRandom(),
+                AddLoadingButton(builder, 74, "btn btn-secondary m-1", () => Up1RankSwissRoundRobinRandom(),
                     "<i class=\"fas fa-arrow-up\"></i> Tăng thêm 1 vòng Random");
             }
 
             if (currentItem.TournamentDuelTypeId == EnumExtensions.GetIntValue(TournamentDuelType.SingleEliminationFirstRandom))
             {
-                AddLoadingButton(__builder2, 82, "btn btn-secondary m-1", () => Up1RankEliminationRandom(),
+                AddLoadingButton(builder, 82, "btn btn-secondary m-1", () => Up1RankEliminationRandom(),
                     "<i class=\"fas fa-arrow-up\"></i> Tăng thêm 1 vòng Random");
             }
 
             var deckUrl = "/gameplay/" + gameplay + "/tournament/deck/" + id.ToString() + "/" + slug;
             if (NavigationManager.Uri.Contains("0.0.0.0"))
             {
-                __builder2.OpenElement(90, "a");
-                __builder2.AddAttribute(91, "class", "btn btn-success m-1");
-                __builder2.AddAttribute(92, "href", deckUrl);
-                __builder2.AddMarkupContent(93, "Xem Deck đã được nộp");
-                __builder2.CloseElement();
+                builder.OpenElement(90, "a");
+                builder.AddAttribute(91, "class", "btn btn-success m-1");
+                builder.AddAttribute(92, "href", deckUrl);
+                builder.AddMarkupContent(93, "Xem Deck đã được nộp");
+                builder.CloseElement();
             }
             else
             {
-                __builder2.OpenElement(94, "a");
-                __builder2.AddAttribute(95, "class", "btn btn-success m-1");
-                __builder2.AddAttribute(96, "target", "_blank");
-                __builder2.AddAttribute(97, "href", deckUrl);
-                __builder2.AddMarkupContent(98, "Xem Deck đã được nộp");
-                __builder2.CloseElement();
+                builder.OpenElement(94, "a");
+                builder.AddAttribute(95, "class", "btn btn-success m-1");
+                builder.AddAttribute(96, "target", "_blank");
+                builder.AddAttribute(97, "href", deckUrl);
+                builder.AddMarkupContent(98, "Xem Deck đã được nộp");
+                builder.CloseElement();
             }
 
             if (currentItem?.CanSubmitDeckFromQrCode == true)
             {
-                AddLoadingButton(__builder2, 99, "btn btn-primary m-1", () => OpenQrCode(),
+                AddLoadingButton(builder, 99, "btn btn-primary m-1", () => OpenQrCode(),
                     "<i class=\"fas fa-qrcode\"></i> Nộp Deck QR Code");
             }
         };
 
-        private RenderFragment UserPredictButton(AuthenticationState context) => (__builder2) =>
+        private RenderFragment UserPredictButton(AuthenticationState context) => (builder) =>
         {
             if (currentItem.Votes != null && CollectionExtension.Any(currentItem.Votes))
             {
-                AddLoadingButton(__builder2, 110, "btn btn-warning", () => OpenVoteModal(),
+                AddLoadingButton(builder, 110, "btn btn-warning", () => OpenVoteModal(),
                     "<i class=\"fas fa-signal\"></i> Dự đoán bài thủ");
             }
         };

@@ -7,11 +7,11 @@ namespace SharedTournament
     // The members the markup and the parts call that no part declares.
     public partial class TournamentBracket
     {
-        private ModalDialog ModalKeep;
+        private ModalDialog ModalAddPlayers;
         private ModalDialog ModalRandom;
-        private ModalDialog ModalRandomRom0;
-        private ModalDialog Rom0Duelist;
-        private ModalDialog MyModal;
+        private ModalDialog ModalRandomRank0;
+        private ModalDialog ModalRank0Duelist;
+        private ModalDialog ModalChallenge;
         private ModalDialog ModalRemoveUser;
         private ModalDialog ModalFreeRemoveUser;
 
@@ -29,7 +29,7 @@ namespace SharedTournament
         public List<Duelist> Duelists = new List<Duelist>();
 
         public Duelist selectedPlayer;
-        public Duelist competitorType;
+        public Duelist selectedOpponent;
         // The registered duelist the bye is given to.
         public Duelist SelectedDuelist0;
 
@@ -50,7 +50,7 @@ namespace SharedTournament
         public async Task ChangeValue(List<string> userIds)
         {
             valueUserIds = userIds;
-            await ModalKeep.Open();
+            await ModalAddPlayers.Open();
         }
 
         // The picked players join the tournament in teams of the tournament type's size, in the order picked.
@@ -61,14 +61,14 @@ namespace SharedTournament
                 await _tournamentService.RegisterTeam(currentItem.Id, team.ToList());
             }
             valueUserIds = new List<string>();
-            await ModalKeep.Close();
+            await ModalAddPlayers.Close();
             await GetData();
         }
 
         public async Task RegenForm()
         {
             IsCompletedRandom = false;
-            await ModalRandomRom0.Open();
+            await ModalRandomRank0.Open();
         }
 
         public async Task AutoGenerateBracket(bool isManyAlgorithm)
@@ -97,8 +97,8 @@ namespace SharedTournament
             await Generate(Up1RankSwissRoundRobinRandom);
             Duelists = DuelList.Where(d => TeamList.Exists(c => c.Id == d.CompetitorId && c.CompetitorStatusID == 1)).ToList();
             currentItem.CompetitorsList = Duelists.Select(d => new TournamentCompetitor { Id = d.CustomUserId, CustomUser = d.CustomUser }).ToList();
-            await ModalRandomRom0.Close();
-            await Rom0Duelist.Open();
+            await ModalRandomRank0.Close();
+            await ModalRank0Duelist.Open();
         }
 
         private async Task Generate(Func<Task> pair)
@@ -128,8 +128,8 @@ namespace SharedTournament
         public async Task OpenChallenge(Duelist duelist, List<Duelist> team, List<Duelist> opponents)
         {
             selectedPlayer = duelist;
-            competitorType = opponents.ElementAtOrDefault(team.IndexOf(duelist));
-            await MyModal.Open();
+            selectedOpponent = opponents.ElementAtOrDefault(team.IndexOf(duelist));
+            await ModalChallenge.Open();
         }
 
         // The bye: the duelist leaves the team.

@@ -49,7 +49,7 @@ namespace YGOVN2.Shared
         public Rank Parent { get; set; }
 
         // The other team of its match: consecutive teams of a round meet (none for a team left without an opponent).
-        public Competitor GetTeammate() => Parent?.Competitors.ElementAtOrDefault(Parent.Competitors.IndexOf(this) ^ 1);
+        public Competitor GetOpponent() => Parent?.Competitors.ElementAtOrDefault(Parent.Competitors.IndexOf(this) ^ 1);
     }
 
     public static class CompetitorExtensions

@@ -178,13 +178,13 @@ namespace YGOVN2.Tests
             var round1 = round2.Previous.Competitors;
 
             Assert.Equal((1, 0), (round2.GetCurrentRound(), round2.Previous.GetCurrentRound()));
-            Assert.Equal(new[] { 305, 304, 307, 306 }, round1.Select(c => c.GetTeammate().Id));
+            Assert.Equal(new[] { 305, 304, 307, 306 }, round1.Select(c => c.GetOpponent().Id));
             Assert.Equal(new[] { 0, 1, 0, 1 }, round1.Select(c => c.DisplayOrder));
             Assert.Equal(("Yugi Muto", "Tea Gardner", null), (round1[0].Duelist1.Name, round1[0].Duelist2.Name, round1[0].Duelist3));
 
             Store.Competitors.Add(new Competitor { Id = 399, TournamentId = 30, Rank = 2, DateCreated = DateTime.Now });
             await Service.InitAllTournamentData();
-            Assert.Null(Service.CurrentRankForAdmin.Competitors.Last().GetTeammate());
+            Assert.Null(Service.CurrentRankForAdmin.Competitors.Last().GetOpponent());
         }
 
         [Fact]

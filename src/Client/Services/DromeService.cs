@@ -124,7 +124,7 @@ namespace Client.Services
         {
             var round = CurrentRankForAdmin?.Competitors;
             var waits = round == null ? TournamentTeamData.Teams.Count == 0
-                : round.Any(c => c.GetTeammate() != null && Points(c) == Points(c.GetTeammate())) || round.Count < 3 && round.Any(c => c.IsWin);
+                : round.Any(c => c.GetOpponent() != null && Points(c) == Points(c.GetOpponent())) || round.Count < 3 && round.Any(c => c.IsWin);
             if (CurrentTournament?.IsAuto != true || waits)
             {
                 return;
@@ -137,7 +137,7 @@ namespace Client.Services
             {
                 foreach (var team in round)
                 {
-                    team.IsWin = team.GetTeammate() == null || Points(team) > Points(team.GetTeammate());
+                    team.IsWin = team.GetOpponent() == null || Points(team) > Points(team.GetOpponent());
                     await _tournamentService.EditCompetitor(team);
                 }
                 await _tournamentService.Up1RankEliminationRandom(CurrentTournament);
@@ -208,7 +208,7 @@ namespace Client.Services
             var team = CurrentRankForAdmin?.Competitors.Find(c => c.Duelist.Any(d => d.CustomUserId == UserId));
             if (team != null)
             {
-                return team.GetTeammate() != null && Points(team.GetTeammate()) > Points(team) ? CompetitorStatus.Lost : CompetitorStatus.Placed;
+                return team.GetOpponent() != null && Points(team.GetOpponent()) > Points(team) ? CompetitorStatus.Lost : CompetitorStatus.Placed;
             }
             for (var rank = CurrentRankForAdmin?.Previous; rank != null; rank = rank.Previous)
             {

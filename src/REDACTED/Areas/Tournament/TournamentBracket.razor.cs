@@ -36,10 +36,10 @@ namespace SharedTournament
         public Competitor secondTeam = new Competitor();
 
         public List<Competitor> TeamList = new List<Competitor>();
-        public List<Competitor> playerInCurrentTeam = new List<Competitor>();
+        public List<Competitor> registeredTeams = new List<Competitor>();
         public List<Duelist> DuelList = new List<Duelist>();
         public List<DuelistDataGrid> DuelistDataGridList = new List<DuelistDataGrid>();
-        public List<VoteView> VoteView = new List<VoteView>();
+        public List<VoteView> VoteViews = new List<VoteView>();
 
         public int TotalPlayer = 0;
 
@@ -214,7 +214,7 @@ namespace SharedTournament
                 TournamentId = id,
                 UserId = Guid.Parse(this?.User?.Id),
             });
-            VoteView = temp;
+            VoteViews = temp;
             IsLoadingModal = false;
             this.StateHasChanged();
 
@@ -230,11 +230,11 @@ namespace SharedTournament
                 TournamentId = currentItem.Id,
                 UserId = Guid.Parse(this?.User?.Id)
             });
-            var temp = VoteView.Find(c => c.TopVote == topVote);
+            var temp = VoteViews.Find(c => c.TopVote == topVote);
 
             if (temp == null)
             {
-                VoteView.Add(new VoteView
+                VoteViews.Add(new VoteView
                 {
                     TopVote = topVote,
                     CompetitorIds = new List<int>
@@ -249,10 +249,10 @@ namespace SharedTournament
                     temp.CompetitorIds = new List<int>();
                 }
                 temp.CompetitorIds.Add(competitorId);
-                var tempIndex = VoteView.FindIndex(c => c.TopVote == topVote);
+                var tempIndex = VoteViews.FindIndex(c => c.TopVote == topVote);
                 if (tempIndex != -1)
                 {
-                    VoteView[tempIndex] = temp;
+                    VoteViews[tempIndex] = temp;
                 }
             }
 
@@ -271,7 +271,7 @@ namespace SharedTournament
                 TournamentId = currentItem.Id,
                 UserId = Guid.Parse(this?.User?.Id)
             });
-            var temp = VoteView.Find(c => c.TopVote == topVote);
+            var temp = VoteViews.Find(c => c.TopVote == topVote);
 
             if (temp != null)
             {
@@ -280,10 +280,10 @@ namespace SharedTournament
                     temp.CompetitorIds = new List<int>();
                 }
                 temp.CompetitorIds.Remove(competitorId);
-                var tempIndex = VoteView.FindIndex(c => c.TopVote == topVote);
+                var tempIndex = VoteViews.FindIndex(c => c.TopVote == topVote);
                 if (tempIndex != -1)
                 {
-                    VoteView[tempIndex] = temp;
+                    VoteViews[tempIndex] = temp;
                 }
             }
 

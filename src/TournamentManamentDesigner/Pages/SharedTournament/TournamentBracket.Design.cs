@@ -45,11 +45,11 @@ namespace SharedTournament
         public List<CompetitorEntryForm> TournamentCompetitorJoin = new List<CompetitorEntryForm>();
 
         // The registered teams still waiting to join.
-        public int rpcount => TeamList.Count(c => c.Rank == 0 && !TeamList.Exists(p => p.Rank == 1 && p.DefaultOpponent == c.DefaultOpponent));
+        public int waitingTeamCount => TeamList.Count(c => c.Rank == 0 && !TeamList.Exists(p => p.Rank == 1 && p.DefaultOpponent == c.DefaultOpponent));
 
         // The registration numbers ("Team N" in the registered list) of the two teams last compared.
-        public int rankTemp1;
-        public int rankTemp2;
+        public int firstTeamNumber;
+        public int secondTeamNumber;
 
         private readonly HashSet<int> collapsedRounds = new HashSet<int>();
 
@@ -111,8 +111,8 @@ namespace SharedTournament
         // The score of two teams (the games their duelists won) and which one is ahead ("winner"/"loser"; a draw has neither).
         public string CalculatePointByComparative(Competitor team1, Competitor team2, out string state1, out string state2)
         {
-            rankTemp1 = RegisteredNumber(team1);
-            rankTemp2 = RegisteredNumber(team2);
+            firstTeamNumber = RegisteredNumber(team1);
+            secondTeamNumber = RegisteredNumber(team2);
             state1 = state2 = string.Empty;
             if (team1?.Duelist == null || team2?.Duelist == null)
             {
