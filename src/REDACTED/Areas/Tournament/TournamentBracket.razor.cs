@@ -118,11 +118,9 @@ namespace SharedTournament
         }
         public async Task RemoveRegisterTeam0()
         {
-            var temp = new Competitor();
-            temp = CurrentSelectedTeam0;
-            temp.Tournaments = null;
-            temp.Duelist = null;
-            await _tournamentService.RemoveRegisterTeam(temp);
+            CurrentSelectedTeam0.Tournaments = null;
+            CurrentSelectedTeam0.Duelist = null;
+            await _tournamentService.RemoveRegisterTeam(CurrentSelectedTeam0);
             await CloseRemoveRegisterTeam();
             await GetData();
         }
@@ -139,13 +137,11 @@ namespace SharedTournament
 
         public async Task RemoveRegisterDuelist(Duelist duelist)
         {
-            var temp = new Duelist();
-            temp = duelist;
-            temp.Tournaments = null;
-            temp.Deck = null;
-            temp.Competitor = null;
-            temp.CustomUser = null;
-            await _tournamentService.RemoveRegisterDuelist(temp);
+            duelist.Tournaments = null;
+            duelist.Deck = null;
+            duelist.Competitor = null;
+            duelist.CustomUser = null;
+            await _tournamentService.RemoveRegisterDuelist(duelist);
             await CloseEditRegisterTeam();
             await GetData();
         }
@@ -153,10 +149,10 @@ namespace SharedTournament
         {
             await Task.Delay(1);
             this.StateHasChanged();
-            var temp2 = TeamList.Find(c => c.Rank == rank);
-            if (temp2 != null)
+            var roundTeam = TeamList.Find(c => c.Rank == rank);
+            if (roundTeam != null)
             {
-                await _tournamentService.RemoveRound(temp2);
+                await _tournamentService.RemoveRound(roundTeam);
                 await GetData();
             }
         }
@@ -209,12 +205,11 @@ namespace SharedTournament
         {
             IsLoadingModal = true;
             this.StateHasChanged();
-            var temp = await _tournamentService.GetVote(new VoteViewRequest
+            VoteViews = await _tournamentService.GetVote(new VoteViewRequest
             {
                 TournamentId = id,
-                UserId = Guid.Parse(this?.User?.Id),
+                UserId = Guid.Parse(User?.Id),
             });
-            VoteViews = temp;
             IsLoadingModal = false;
             this.StateHasChanged();
 
@@ -228,7 +223,7 @@ namespace SharedTournament
                 CompetitorId = competitorId,
                 TopVote = topVote,
                 TournamentId = currentItem.Id,
-                UserId = Guid.Parse(this?.User?.Id)
+                UserId = Guid.Parse(User?.Id)
             });
             var temp = VoteViews.Find(c => c.TopVote == topVote);
 
@@ -249,11 +244,6 @@ namespace SharedTournament
                     temp.CompetitorIds = new List<int>();
                 }
                 temp.CompetitorIds.Add(competitorId);
-                var tempIndex = VoteViews.FindIndex(c => c.TopVote == topVote);
-                if (tempIndex != -1)
-                {
-                    VoteViews[tempIndex] = temp;
-                }
             }
 
             await Task.Delay(0);
@@ -269,7 +259,7 @@ namespace SharedTournament
                 CompetitorId = competitorId,
                 TopVote = topVote,
                 TournamentId = currentItem.Id,
-                UserId = Guid.Parse(this?.User?.Id)
+                UserId = Guid.Parse(User?.Id)
             });
             var temp = VoteViews.Find(c => c.TopVote == topVote);
 
@@ -280,11 +270,6 @@ namespace SharedTournament
                     temp.CompetitorIds = new List<int>();
                 }
                 temp.CompetitorIds.Remove(competitorId);
-                var tempIndex = VoteViews.FindIndex(c => c.TopVote == topVote);
-                if (tempIndex != -1)
-                {
-                    VoteViews[tempIndex] = temp;
-                }
             }
 
             await Task.Delay(0);
@@ -410,9 +395,8 @@ namespace SharedTournament
             }
             if (currentItem.TournamentDuelTypeId == TournamentDuelType.SwissRoundRobin.GetIntValue() || currentItem.TournamentDuelTypeId == TournamentDuelType.Elimination.GetIntValue())
             {
-                ListRound = TeamList.Where(c => c.Rank != 0).Select(c => c.Rank).Distinct().Select(c => c).OrderByDescending(c => c).ToList();
+                ListRound = TeamList.Where(c => c.Rank != 0).Select(c => c.Rank).Distinct().OrderByDescending(c => c).ToList();
                 Round = this.ListRound.Count;
-                DuelistDataGridList = new List<DuelistDataGrid>();
                 DuelistDataGridList = CalculateSwissTournamentPoint.GetDuelistDataGrids(DuelList, TeamList);
                 HasRank = TeamList.Exists(c => c.Rank != 0);
             }

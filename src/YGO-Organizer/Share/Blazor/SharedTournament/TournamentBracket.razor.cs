@@ -212,11 +212,11 @@ namespace SharedTournament
             {
                 items.OpenComponent<RadzenSelectBarItem>(0);
                 items.AddAttribute(1, "Text", trueText);
-                items.AddAttribute(2, "Value", (object)true);
+                items.AddAttribute(2, "Value", true);
                 items.CloseComponent();
                 items.OpenComponent<RadzenSelectBarItem>(3);
                 items.AddAttribute(4, "Text", falseText);
-                items.AddAttribute(5, "Value", (object)false);
+                items.AddAttribute(5, "Value", false);
                 items.CloseComponent();
             }));
             builder.CloseComponent();
