@@ -4,7 +4,7 @@ using YGOVN2.Shared;
 
 namespace SharedTournament
 {
-    // The members the markup and the parts call that no part declares.
+    // The tournament details' dialogs (adding players, pairing, bye, challenge, withdrawing) and votes.
     public partial class TournamentBracket
     {
         private ModalDialog ModalAddPlayers;
@@ -95,7 +95,7 @@ namespace SharedTournament
         public async Task AutoGenerateRandomFromRank()
         {
             await Generate(Up1RankSwissRoundRobinRandom);
-            Duelists = DuelList.Where(d => TeamList.Exists(c => c.Id == d.CompetitorId && c.CompetitorStatusID == 1)).ToList();
+            Duelists = DuelList.Where(d => TeamList.Exists(c => c.Id == d.CompetitorId && c.CompetitorStatusID == (int)CompetitorStatus.Registered)).ToList();
             currentItem.CompetitorsList = Duelists.Select(d => new TournamentCompetitor { Id = d.CustomUserId, CustomUser = d.CustomUser }).ToList();
             await ModalRandomRank0.Close();
             await ModalRank0Duelist.Open();

@@ -14,7 +14,7 @@ namespace YGOVN2.Shared
         public bool IsWin { get; set; }
         public bool IsTie { get; set; }
         public bool IsFreeWin { get; set; }
-        // 1: registered.
+        // A CompetitorStatus: registered, or placed in a round.
         public int CompetitorStatusID { get; set; }
         // The CustomUserId of the team's leader.
         public string DefaultOpponent { get; set; }
@@ -31,7 +31,7 @@ namespace YGOVN2.Shared
         // The team's members; null while the team's duelists are not loaded (a placeholder in a bracket).
         [JsonIgnore]
         public List<CompetitorMember> TeamList => Duelist?.Select(d => new CompetitorMember { Player = d }).ToList();
-        // Drome (screen C): the team's duelists in join order, its place in what shows it (0 or 1 in its match,
+        // Drome: the team's duelists in join order, its place in what shows it (0 or 1 in its match,
         // from 1 among the registered teams) and the round it is in.
         [JsonIgnore]
         public int DuelistAmount => Duelist?.Count() ?? 0;

@@ -30,7 +30,7 @@ namespace YGOVN2.Shared
         public Deck Deck { get; set; }
         [JsonIgnore]
         public IEnumerable<Vote> VoteList { get; set; } = new List<Vote>();
-        // Drome (screen C): the duelist's points in its round.
+        // Drome: the duelist's points in its round.
         public int Score { get; set; }
         [JsonIgnore]
         public string Name { get => CustomUserName; set => CustomUserName = value; }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace YGOVN2.Shared
 {
-    // Drome (screen C): one round of a tournament's tree, its teams in match order, and the round before it.
+    // Drome: one round of a tournament's tree, its teams in match order, and the round before it.
     public class Rank
     {
         public int Round { get; set; }
@@ -15,7 +15,7 @@ namespace YGOVN2.Shared
         public IEnumerable<Competitor> GetCurrentCompetitors() => Competitors;
     }
 
-    // Drome (screen C): where a duelist stands in the tournament being played.
+    // A team's status (CompetitorStatusID: registered, or placed in a round), and on the drome page where a duelist stands in the tournament being played.
     public enum CompetitorStatus
     {
         Registered = 1,

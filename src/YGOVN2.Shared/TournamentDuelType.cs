@@ -1,8 +1,8 @@
 namespace YGOVN2.Shared
 {
     // One kind of tournament per value; the names the screens use for the same kind share it:
-    // 1 knockout tree (A draws it from Round/TotalPlayer), 2 Swiss round robin and 3 single elimination
-    // (A draws both round by round from ListRound and shows their standings; B draws 3 as its bracket tree).
+    // 1 knockout tree (the tournament details draw it from Round/TotalPlayer), 2 Swiss round robin and 3 single elimination
+    // (the details draw both round by round from ListRound and show their standings; the bracket grid draws 3 as its tree).
     public enum TournamentDuelType
     {
         KO = 1,

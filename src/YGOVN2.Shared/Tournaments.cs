@@ -33,7 +33,7 @@ namespace YGOVN2.Shared
         // Another name of Duelist (the designer's).
         [JsonIgnore]
         public List<Duelist> DuelList { get => Duelist; set => Duelist = value; }
-        // Drome (screen C): the day it is played, and whether the page plays its rounds by itself.
+        // Drome: the day it is played, and whether the page plays its rounds by itself.
         public DateTime Date { get; set; }
         public bool IsAuto { get; set; }
     }

@@ -11,7 +11,7 @@ using DetailsPage = SharedTournament::SharedTournament.Pages.TournamentDetailsPa
 
 namespace YGOVN2.Tests
 {
-    // Screen A: tournament 10 is a knockout of two teams of two (yugi+joey, kaiba+mai) with votes; 11 a Swiss one with round 1 played.
+    // Tournament details: tournament 10 is a knockout of two teams of two (yugi+joey, kaiba+mai) with votes; 11 a Swiss one with round 1 played.
     public class DetailsTests : SiteTestContext
     {
         private const string Joey = "11111111-1111-4111-8111-000000000005";

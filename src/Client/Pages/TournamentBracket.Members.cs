@@ -8,7 +8,7 @@ using YGOVN2.Shared;
 
 namespace SharedTournament
 {
-    // The drome page's members that its markup and code-behind use and nothing declared.
+    // The drome page's state, dialogs and handlers.
     public partial class TournamentBracket : IDisposable
     {
         // The roles of the users who run the drome.

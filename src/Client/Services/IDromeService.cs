@@ -2,7 +2,7 @@ using YGOVN2.Shared;
 
 namespace Client.Services
 {
-    // The drome tournament page (screen C): the tournament being played, its tree and teams, and the live updates between browsers.
+    // The drome tournament page: the tournament being played, its tree and teams, and the live updates between browsers.
     public interface IDromeService
     {
         Tournaments CurrentTournament { get; }

@@ -6,7 +6,7 @@ namespace InterfaceService.Services
     public class TournamentService : ITournamentService
     {
         // Status of a team placed in a round (1 is a registered team).
-        public const int PlacedStatus = 2;
+        public const int PlacedStatus = (int)CompetitorStatus.Placed;
 
         private readonly TournamentStore _store;
 
@@ -323,7 +323,7 @@ namespace InterfaceService.Services
                 {
                     Id = _store.NextCompetitorId(),
                     TournamentId = tournamentId,
-                    CompetitorStatusID = 1,
+                    CompetitorStatusID = (int)CompetitorStatus.Registered,
                     DefaultOpponent = customUserIds[0],
                     DateCreated = DateTime.Now,
                 };

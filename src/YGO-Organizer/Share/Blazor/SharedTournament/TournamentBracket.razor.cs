@@ -104,7 +104,7 @@ namespace SharedTournament
             RenderBoolSelectBar(builder, 9, "Thắng/Thua",
                 CurrentSelectedTeam.IsWin, value => CurrentSelectedTeam.IsWin = value, () => CurrentSelectedTeam.IsWin,
                 EditCurrentSelectTeam, "Thắng", "Thua");
-            if (currentItem.TournamentDuelTypeId == 1 || currentItem.TournamentDuelTypeId == 2)
+            if (currentItem.TournamentDuelTypeId == TournamentDuelType.KO.GetIntValue() || currentItem.TournamentDuelTypeId == TournamentDuelType.SwissRoundRobin.GetIntValue())
             {
                 RenderBoolSelectBar(builder, 10, "Hoà ?",
                     CurrentSelectedTeam.IsTie, value => CurrentSelectedTeam.IsTie = value, () => CurrentSelectedTeam.IsTie,
