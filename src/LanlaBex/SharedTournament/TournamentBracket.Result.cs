@@ -11,7 +11,9 @@ namespace SharedTournament
         [Inject]
         private ITournamentService _tournamentService { get; set; }
 
-        private ModalContainer modalResultContainer;
+        private ModalDialog modalResultContainer;
+        private RenderFragment resultHeader;
+        private RenderFragment resultContent;
 
         public Task IncreaseDuelistPoint(TournamentBracketGrid duelist)
         {
@@ -26,12 +28,17 @@ namespace SharedTournament
         }
 
         // Lets an admin or the owner set the entry's result in a dialog.
-        public Task EditDuelist(TournamentBracketGrid duelist) =>
-            modalResultContainer.Open(header => header.AddMarkupContent(0, $"<h5>Kết quả của #{duelist.DuelistId}</h5>"), content =>
+        public Task EditDuelist(TournamentBracketGrid duelist)
+        {
+            resultHeader = header => header.AddMarkupContent(0, $"<h5>Kết quả của #{duelist.DuelistId}</h5>");
+            resultContent = content =>
             {
                 AddResultButton(content, 0, "btn btn-success m-1", duelist, true, "Thắng");
                 AddResultButton(content, 4, "btn btn-secondary m-1", duelist, false, "Thua");
-            });
+            };
+            StateHasChanged();
+            return modalResultContainer.Open();
+        }
 
         private void AddResultButton(RenderTreeBuilder builder, int sequence, string cssClass, TournamentBracketGrid duelist, bool winner, string text)
         {
