@@ -5,9 +5,6 @@ namespace InterfaceService.Services
     // ITournamentService over the in-memory store: callers get copies, and every change is written back to the store.
     public class TournamentService : ITournamentService
     {
-        // Status of a team placed in a round (1 is a registered team).
-        public const int PlacedStatus = (int)CompetitorStatus.Placed;
-
         private readonly TournamentStore _store;
 
         public TournamentService(TournamentStore store)
@@ -281,7 +278,7 @@ namespace InterfaceService.Services
             var placed = TournamentStore.Copy(team);
             placed.Id = _store.NextCompetitorId();
             placed.Rank = round;
-            placed.CompetitorStatusID = PlacedStatus;
+            placed.CompetitorStatusID = (int)CompetitorStatus.Placed;
             placed.IsWin = placed.IsTie = placed.IsFreeWin = false;
             placed.DateCreated = order;
             _store.Competitors.Add(placed);
